@@ -37,6 +37,12 @@ start() {
     pids+=("$pid")
 }
 
+stop() { # ends the program last started, and waits until its windows are gone
+    kill "$pid" 2>/dev/null
+    wait "$pid" 2>/dev/null
+    for _ in $(seq 50); do xdotool search --onlyvisible --name "^OK\$" >/dev/null || return 0; sleep 0.2; done
+}
+
 window() { # prints the id of the visible window with this exact title, waiting up to 20 s
     for _ in $(seq 100); do
         xdotool search --onlyvisible --name "^$1\$" 2>/dev/null | tail -n 1 | grep . && return 0
@@ -91,7 +97,7 @@ no_camera() {
     window "C# ARTag Basic Demo" >/dev/null && click "Start Demo" && window "SharperCV Error" >/dev/null &&
         box_text | grep -q "no camera is connected"
     local ok=$?
-    kill "$pid"
+    stop
     return $ok
 }
 result "demo without a camera shows the SharperCV error" no_camera
@@ -129,7 +135,7 @@ artag_errors() {
         start "$tmp/cwd" "$demo/ARTagBasicDemoCSharp.exe" SHARPERCV_CAMERA="$tmp/camera.ppm"
         window "C# ARTag Basic Demo" >/dev/null && click "Start Demo" && window "ARTag Error" >/dev/null &&
             box_text | grep -q "$expected" || { echo "  no box: $expected"; ok=1; }
-        kill "$pid"
+        stop
         echo "base1 100" >"$tmp/cwd/panel_set.cf"
     done
     return $ok
