@@ -40,7 +40,12 @@ start() {
 stop() { # ends the program last started, and waits until its windows are gone
     kill "$pid" 2>/dev/null
     wait "$pid" 2>/dev/null
-    for _ in $(seq 50); do xdotool search --onlyvisible --name "^OK\$" >/dev/null || return 0; sleep 0.2; done
+    gone OK
+}
+
+gone() { # waits up to 10 s until no visible window has this exact title
+    for _ in $(seq 50); do xdotool search --onlyvisible --name "^$1\$" >/dev/null || return 0; sleep 0.2; done
+    return 1
 }
 
 window() { # prints the id of the visible window with this exact title, waiting up to 20 s
@@ -68,6 +73,7 @@ pixel() { # WINDOW X Y: prints the pixel's "r g b"
 
 is() { # R G B COLOUR: whether the pixel is of that colour
     case $4 in
+        red) [ "$1" -gt 200 ] && [ "$2" -lt 60 ] && [ "$3" -lt 60 ] ;;
         green) [ "$2" -gt 200 ] && [ "$1" -lt 60 ] && [ "$3" -lt 60 ] ;;
         black) [ "$1" -lt 60 ] && [ "$2" -lt 60 ] && [ "$3" -lt 60 ] ;;
         white) [ "$1" -gt 200 ] && [ "$2" -gt 200 ] && [ "$3" -gt 200 ] ;;
@@ -91,11 +97,12 @@ frame() { # LEFT TOP: a 320x240 white camera frame with a 150 pixel black square
         mv "$tmp/next.ppm" "$tmp/camera.ppm"
 }
 
-# Demo: with no camera, Start Demo says so.
+# Demo: with no camera, Start Demo says so, and after OK it can be clicked again.
 no_camera() {
     start "$demo" ARTagBasicDemoCSharp.exe -u SHARPERCV_CAMERA
     window "C# ARTag Basic Demo" >/dev/null && click "Start Demo" && window "SharperCV Error" >/dev/null &&
-        box_text | grep -q "no camera is connected"
+        box_text | grep -q "no camera is connected" && click OK && gone "SharperCV Error" &&
+        click "Start Demo" && window "SharperCV Error" >/dev/null
     local ok=$?
     stop
     return $ok
@@ -104,13 +111,17 @@ result "demo without a camera shows the SharperCV error" no_camera
 
 # Demo: the overlay follows the black square, and goes with it. The array's origin sits at the
 # square's centre; the green square is 30 of the array's 100 units above it, with the square
-# 150 pixels wide and the window 2.5 times the frame: 112 window pixels up.
+# 150 pixels wide and the window 2.5 times the frame: 112 window pixels up. The logo, red in a PPM
+# whose header has a comment, is drawn 187 window pixels and more above the array's origin.
 tracked() {
     frame 20 40
-    start "$demo" ARTagBasicDemoCSharp.exe SHARPERCV_CAMERA="$tmp/camera.ppm"
+    mkdir "$tmp/run" && cp "$demo/panel_set.cf" "$tmp/run" &&
+        { printf 'P6\n# red logo\n512 512\n255\n'; convert -size 512x512 xc:red -depth 8 rgb:-; } >"$tmp/run/ARTag_Logo_CSharp.ppm"
+    start "$tmp/run" "$demo/ARTagBasicDemoCSharp.exe" SHARPERCV_CAMERA="$tmp/camera.ppm"
     window "C# ARTag Basic Demo" >/dev/null && click "Start Demo" || return 1
     glut=$(window "ARTag C# Demo ---- Tao OpenGL and SharperCV") || return 1
-    shows "$glut" 237 175 green && shows "$glut" 237 400 black && shows "$glut" 562 225 white || return 1
+    shows "$glut" 237 175 green && shows "$glut" 237 50 red && shows "$glut" 237 400 black &&
+        shows "$glut" 562 225 white || return 1
     frame 150 60
     shows "$glut" 562 225 green && shows "$glut" 237 175 white || return 1
     frame
@@ -142,18 +153,19 @@ artag_errors() {
 }
 result "demo shows the ARTag error boxes" artag_errors
 
-# OpenGLTest: the version box, then the logo's first row as backdrop and the shapes at the fixed
-# pose (positions projected from TestTaoOpenGL's matrix and frustum).
+# OpenGLTest: the version box, then the logo's top-left 320x240 corner as backdrop, here a grey
+# 160x120 block over black, and the shapes at the fixed pose (positions projected from
+# TestTaoOpenGL's matrix and frustum).
 opengl_test() {
     mkdir -p "$tmp/logo"
-    convert -size 512x512 xc:black -fill "rgb(150,150,150)" -draw "line 0,0 511,0" -depth 8 "ppm:$tmp/logo/ARTag_Logo_CSharp.ppm"
+    convert -size 512x512 xc:black -fill "rgb(150,150,150)" -draw "rectangle 0,0 159,119" -depth 8 "ppm:$tmp/logo/ARTag_Logo_CSharp.ppm"
     start "$tmp/logo" "$gltest/OpenGLTest.exe"
     window "Tao OpenGL Test" >/dev/null && click "Start Test" || return 1
     box_text | grep -q "ARTag version: stand-in 1.0" || { echo "  no version box"; return 1; }
     click OK
     local glut
     glut=$(window "Tao OpenGL Only Test") || return 1
-    shows "$glut" 780 580 grey && shows "$glut" 292 345 green || return 1
+    shows "$glut" 30 150 grey && shows "$glut" 30 500 black && shows "$glut" 292 345 green || return 1
     local r g b
     read -r r g b < <(pixel "$glut" 276 436)
     [ "$g" -gt $((r + 50)) ] || { echo "  no triangle: $r $g $b"; return 1; }

@@ -185,7 +185,8 @@ namespace ARTagBasicDemo_CSharp
             main_ported();
 
             close_artag_wrapped();
-            Camera.Close();
+            if (Camera != null)
+                Camera.Close();
         }
 
         /// <summary>
@@ -429,6 +430,7 @@ namespace ARTagBasicDemo_CSharp
                 MessageBox.Show("Can't start camera\n" + query_exception,
                     "SharperCV Error", System.Windows.Forms.MessageBoxButtons.OK,
                     System.Windows.Forms.MessageBoxIcon.Error);
+                return 1;
             }
 
             if (Camera.Size.height == 0)
@@ -437,6 +439,7 @@ namespace ARTagBasicDemo_CSharp
                     "You should connect a camera before you start this application.", 
                     "SharperCV Error", System.Windows.Forms.MessageBoxButtons.OK,
                     System.Windows.Forms.MessageBoxIcon.Error);
+                return (1);
             }
 
             // Initialize Glut and set up window
@@ -597,7 +600,9 @@ namespace ARTagBasicDemo_CSharp
                 // Open an input stream and point it to the file you want.
                 System.IO.FileStream fin = new System.IO.FileStream(file_name, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 
-                // Read in header and data bytes into the buffer array 'pgm'.
+                // Skip the header: the pixel bytes are the file's last width * height * 3, and
+                // they are read into the start of the buffer array 'pgm'.
+                fin.Seek(-size * 3, System.IO.SeekOrigin.End);
                 fin.Read(pgm, 0, pgm.Length);
 
                 // Close it.
@@ -609,10 +614,9 @@ namespace ARTagBasicDemo_CSharp
                     "Error Reading PPM File",
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
+                return null;
             }
 
-            // On a read failure the message is shown and the zero-filled buffer is still returned,
-            // so the result is never null.
             return pgm;
         }
     }

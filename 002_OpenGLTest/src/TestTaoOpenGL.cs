@@ -66,11 +66,11 @@ namespace OpenGLTest
             int j = 0;
             for (int y = 0; y < CAM_HEIGHT; ++y)
             {
-                // Every row copies from offset 0 of texppm, so all 240 rows repeat the first 320
-                // pixels of the logo; i advances but is never read. The destination stride is
-                // 1024*3 because cam_tex_img is a 1024x1024 RGB buffer.
-                Array.Copy(texppm, 0, cam_tex_img, j, CAM_WIDTH * 3);
-                i += CAM_WIDTH * 3;
+                // Copies the first 320 pixels of each of the logo's first 240 rows, so the source
+                // stride is the logo's row of width*3 bytes. The destination stride is 1024*3
+                // because cam_tex_img is a 1024x1024 RGB buffer.
+                Array.Copy(texppm, i, cam_tex_img, j, CAM_WIDTH * 3);
+                i += width * 3;
                 j += 1024 * 3;
             }
 
