@@ -299,7 +299,7 @@ namespace ARTagBasicDemo_CSharp
             Gl.glVertex3f((float)camera_opengl_dLeft, (float)camera_opengl_dTop, -1024);
             Gl.glTexCoord2f((float)(cam_width / 1024.0), 0.0f);
             Gl.glVertex3f((float)camera_opengl_dRight, (float)camera_opengl_dTop, -1024);
-            Gl.glTexCoord2f((float)(cam_width / 1024.0), (float)(cam_height / 1024.0));
+            Gl.glTexCoord2f((float)(cam_width / 1024.0), vscaling);
             Gl.glVertex3f((float)camera_opengl_dRight, (float)camera_opengl_dBottom, -1024);
             Gl.glEnd();
 

@@ -12,7 +12,7 @@ namespace OpenGLTest
         const int textureSize = 4194404;
 
         // our texture size is 320*240*3
-        const int imageSize = (320 * 240 * 3); //230400
+        const int imageSize = (CAM_WIDTH * CAM_HEIGHT * 3); //230400
         const int SCREEN_WIDTH= 800;
         const int SCREEN_HEIGHT = 600;
         const int   CAM_WIDTH = 320;
@@ -101,22 +101,22 @@ namespace OpenGLTest
 
             // Texture coordinates 240/1024 and 320/1024 (about 0.234 and 0.3125) select the
             // camera-sized corner of the 1024x1024 texture.
-            Gl.glTexCoord2f(0, (float)240 / (float)1024);
+            Gl.glTexCoord2f(0, (float)CAM_HEIGHT / 1024);
 
             // Z of -1024 matches the 1024 scale applied to the frustum edges in OpenGLMain, so
             // this quad exactly fills the view at that depth.
             Gl.glVertex3f((float)camera_opengl_dLeft,
                 (float)camera_opengl_dBottom, -1024.0f);
 
-            Gl.glTexCoord2f(0, (float)0 / (float)1024);
+            Gl.glTexCoord2f(0, 0);
             Gl.glVertex3f((float)camera_opengl_dLeft,
                 (float)camera_opengl_dTop, -1024.0f);
 
-            Gl.glTexCoord2f((float)320f / (float)1024f, 0);
+            Gl.glTexCoord2f((float)CAM_WIDTH / 1024, 0);
             Gl.glVertex3f((float)camera_opengl_dRight,
                 (float)camera_opengl_dTop, -1024.0f);
 
-            Gl.glTexCoord2f((float)320 / (float)1024, (float)240/(float)1024);
+            Gl.glTexCoord2f((float)CAM_WIDTH / 1024, (float)CAM_HEIGHT / 1024);
             Gl.glVertex3f((float)camera_opengl_dRight,
                 (float)camera_opengl_dBottom, -1024.0f);
             Gl.glEnd();
@@ -267,11 +267,11 @@ namespace OpenGLTest
 
             // The integer division runs first: 320/2 = 160, then 160/1100.0 gives about 0.1455;
             // likewise 120/1100.0 gives about 0.1091 for the top.
-            camera_opengl_dRight = (double)(CAM_WIDTH / 2 /
-                (double)DEFAULT_FX);
+            camera_opengl_dRight = CAM_WIDTH / 2 /
+                (double)DEFAULT_FX;
             camera_opengl_dLeft = -camera_opengl_dRight;
-            camera_opengl_dTop = (double)(CAM_HEIGHT / 2 /
-                (double)DEFAULT_FY);
+            camera_opengl_dTop = CAM_HEIGHT / 2 /
+                (double)DEFAULT_FY;
             camera_opengl_dBottom = -camera_opengl_dTop;
 
             // Near plane is 1, so the frustum edges equal the half-size of the image divided by
@@ -332,14 +332,14 @@ namespace OpenGLTest
 
             Marshal.Copy(test, texppm, 0, colourSize);/* Load the PGM image file */
             // Both texture dimensions are 512, a power of two, as older GL versions require.
-            Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGB, 512, 512, 0,
+            Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGB, width, height, 0,
                 Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, texppm);
 
 
             // Only the most recent error flag is read and shown; this call does not stop
             // execution.
             int glError = Gl.glGetError();
-            if (glError != 0)
+            if (glError != Gl.GL_NO_ERROR)
             {
                 string errorText = Glu.gluErrorString(glError);
                 MessageBox.Show("Error Text: "+errorText,
