@@ -207,7 +207,7 @@ namespace OpenGLTest
                 // ESC and space are recognised but do nothing.
                 case 27://'\x1b': 
                     break; /* ESC */
-                case 32://end
+                case 32: // space
                     break;
                 default: break;
             }
@@ -320,17 +320,16 @@ namespace OpenGLTest
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D,
                 Gl.GL_TEXTURE_MIN_FILTER, Gl.GL_LINEAR);
 
-            String strg = "";
-            strg= artag_get_version_wrapped("");
-            MessageBox.Show("ARTag version: " + strg);
+            String version = artag_get_version_wrapped("");
+            MessageBox.Show("ARTag version: " + version);
             // The returned native pointer must point to at least width*height*3 = 786432 bytes for
             // the Marshal.Copy below.
-            nint test = read_ppm_wrapped(textureFile, this.width, this.height);
+            nint logoPixels = read_ppm_wrapped(textureFile, this.width, this.height);
 
             // 512*512*3 = 786432, which is exactly the length of texppm.
             colourSize = width * height * 3;
 
-            Marshal.Copy(test, texppm, 0, colourSize);/* Load the PGM image file */
+            Marshal.Copy(logoPixels, texppm, 0, colourSize);/* Load the PPM image file */
             // Both texture dimensions are 512, a power of two, as older GL versions require.
             Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGB, width, height, 0,
                 Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, texppm);
